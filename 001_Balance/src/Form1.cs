@@ -165,10 +165,11 @@ namespace Balance
 					}
 					else
 					{
-						int tidn = Int32.Parse(tp_udh_header.Substring(0, 2)) * 2;
-						tp_udh_ref = Int32.Parse(tp_udh_header.Substring(tidn - 4, 2), System.Globalization.NumberStyles.HexNumber);
-						tp_udh_count = byte.Parse(tp_udh_header.Substring(tidn - 2, 2));
-						tp_udh_number = byte.Parse(tp_udh_header.Substring(tidn, 2));
+						// The concatenation element is the last one: its three octets end the header.
+						int tidn = Int32.Parse(tp_ud.Substring(0, 2)) * 2;
+						tp_udh_ref = Int32.Parse(tp_ud.Substring(tidn - 4, 2), System.Globalization.NumberStyles.HexNumber);
+						tp_udh_count = byte.Parse(tp_ud.Substring(tidn - 2, 2));
+						tp_udh_number = byte.Parse(tp_ud.Substring(tidn, 2));
 					}
 
 					tp_ud = tp_ud.Substring(tp_udh_header.Length, tp_ud.Length - tp_udh_header.Length);

@@ -1,0 +1,108 @@
+using System;
+using System.Threading;
+using System.Windows.Forms;
+using Balance;
+using Xunit;
+
+namespace Tests
+{
+    public class BalanceTests
+    {
+        const string time = "62214101032500";
+
+        static string Run(Modem modem, string button, string ip = "127.0.0.1")
+        {
+            using (var form = new Form1())
+            {
+                ((GsmModule)Modem.Field(form, "gsmModule")).Port = modem.Port;
+                ((TextBox)Modem.Field(form, "ipTextBox")).Text = ip;
+                Modem.Call(form, button, form, EventArgs.Empty);
+                ((Thread)Modem.Field(form, "request_thread")).Join(30000);
+                return ((RichTextBox)Modem.Field(form, "modemAnswerRichTextBox")).Text;
+            }
+        }
+
+        [Fact]
+        public void BalanceRequestShowsTheDecodedReply()
+        {
+            using (var modem = new Modem())
+                Assert.Equal("Баланс: 150,25 р.", Run(modem, "requestBalanceButton_Click"));
+        }
+
+        [Fact]
+        public void ReadSmsListsSingleMessagesAndJoinsTheLongOneInOrder()
+        {
+            using (var modem = new Modem())
+            {
+                string text = Run(modem, "readSmsButton_Click");
+                Assert.Contains("Запись 1\nОтправитель: 79161234567\nВремя: 14.12.2026 10:30:52\nСообщение: Баланс пополнен на 100 руб.\n", text);
+                Assert.Contains("Запись 2\nОтправитель: 79161234567\nВремя: 14.12.2026 10:30:52\nСообщение: Hello from GSM\n", text);
+                Assert.Contains("Запись 3\nСообщение №161, частей 2\n", text);
+                Assert.Contains("Сообщение: Это длинное сообщение, \nиз двух частей.\n", text);
+            }
+        }
+
+        [Fact]
+        public void DeleteSmsEmptiesTheStore()
+        {
+            using (var modem = new Modem())
+            {
+                Assert.Equal("SMS удалены.", Run(modem, "deleteSmsButton_Click"));
+                Assert.Equal("На SIM-карте нет SMS.", Run(modem, "readSmsButton_Click"));
+            }
+        }
+
+        [Fact]
+        public void WrongIpTextAndMissingModemShowTheFormsErrors()
+        {
+            using (var modem = new Modem())
+            {
+                Assert.Equal("Ошибка при обработке запроса.\nПроверьте корректность IP-адреса", Run(modem, "requestBalanceButton_Click", "127.0.0.x"));
+                modem.Dispose();
+                Thread.Sleep(500);
+                Assert.Equal("Ошибка при чтении SMS.\nСоединение с модемом не установлено.", Run(modem, "readSmsButton_Click"));
+            }
+        }
+
+        [Fact]
+        public void OperatorChoicePutsItsUssdCode()
+        {
+            using (var form = new Form1())
+            {
+                var box = (TextBox)Modem.Field(form, "selectOperatorTextBox");
+                string[] codes = { "*100#", "*102#", "*100#", "*105#" };
+                for (int i = 4; i >= 1; i--)
+                {
+                    ((RadioButton)Modem.Field(form, "selectOperatorRadioButton" + i)).Checked = true;
+                    Assert.Equal(codes[i - 1], box.Text);
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("0B919761214365F7", "79161234567")]
+        [InlineData("0ED0C272999D769701", "Beeline")]
+        [InlineData("06D04DEA14", "MTS")]
+        public void SmsDecodesTheSenderAsDigitsOrAlphanumeric(string address, string sender)
+        {
+            var sms = new Form1.SMS("07919761989901F0" + "04" + address + "0000" + time + "05C8329BFD06");
+            Assert.Equal(sender, sms.tp_qa.number);
+            Assert.Equal("Hello", sms.decoded_message);
+        }
+
+        [Theory]
+        [InlineData("050003A10201", 0xA1)]
+        [InlineData("060804A1B20201", 0xA1B2)]
+        [InlineData("08240101" + "0003A10201", 0xA1)]
+        public void SmsReadsEachConcatenationHeaderForm(string header, int reference)
+        {
+            string ud = header + "0041";
+            var sms = new Form1.SMS("07919761989901F0" + "440B919761214365F7" + "0008" + time + (ud.Length / 2).ToString("X2") + ud);
+            Assert.True(sms.tp_udhi);
+            Assert.Equal(reference, sms.tp_udh_ref);
+            Assert.Equal(2, sms.tp_udh_count);
+            Assert.Equal(1, sms.tp_udh_number);
+            Assert.Equal("A", sms.decoded_message);
+        }
+    }
+}
