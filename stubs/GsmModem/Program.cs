@@ -58,6 +58,7 @@ namespace GsmModem
         {
             var line = new StringBuilder();
             bool pdu_mode = false;
+            int pdu_length = 0;
             int b;
             while ((b = stream.ReadByte()) != -1)
             {
@@ -70,7 +71,12 @@ namespace GsmModem
                         line.Clear();
                         pdu_mode = false;
                         Console.WriteLine("PDU " + pdu);
-                        Write(stream, pdu + "\r\n+CMGS: " + (++message_reference % 256) + "\r\n\r\nOK\r\n");
+                        // As a modem does, the length given with AT+CMGS must count the PDU's
+                        // octets after the SMSC part.
+                        if (TpduOctets(pdu) != pdu_length)
+                            Write(stream, pdu + "\r\n+CMS ERROR: 304\r\n");
+                        else
+                            Write(stream, pdu + "\r\n+CMGS: " + (++message_reference % 256) + "\r\n\r\nOK\r\n");
                     }
                     else if (c != '\r' && c != '\n')
                         line.Append(c);
@@ -86,6 +92,8 @@ namespace GsmModem
                 if (command == "")
                     continue;
                 pdu_mode = Answer(stream, command, command + c);
+                if (pdu_mode)
+                    pdu_length = int.Parse(command.Substring("AT+CMGS=".Length));
             }
         }
 
@@ -104,10 +112,7 @@ namespace GsmModem
             {
                 var reply = new StringBuilder(echo);
                 for (int i = 0; i < store.Count; i++)
-                {
-                    int sca_octets = Convert.ToInt32(store[i].Substring(0, 2), 16) + 1;
-                    reply.AppendFormat("\r\n+CMGL: {0},1,,{1}\r\n{2}", i + 1, store[i].Length / 2 - sca_octets, store[i]);
-                }
+                    reply.AppendFormat("\r\n+CMGL: {0},1,,{1}\r\n{2}", i + 1, TpduOctets(store[i]), store[i]);
                 Write(stream, reply + "\r\n" + ok);
             }
             else if (upper == "AT+CMGD=0,3")
@@ -132,6 +137,14 @@ namespace GsmModem
             else
                 Write(stream, echo + "\r\nERROR\r\n");
             return false;
+        }
+
+        /// <summary>
+        /// The length a modem gives for a PDU: its octets after the SMSC part.
+        /// </summary>
+        static int TpduOctets(string pdu)
+        {
+            return pdu.Length / 2 - Convert.ToInt32(pdu.Substring(0, 2), 16) - 1;
         }
 
         static void Write(NetworkStream stream, string text)

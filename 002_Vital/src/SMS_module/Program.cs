@@ -23,6 +23,8 @@ namespace sms_module
         /// </summary>
         static void Main(string[] args)
         {
+            // The fixed arguments serve only when none are given.
+            if (args.Length == 0)
             args =
             new string[]
             {

@@ -94,13 +94,11 @@ namespace Vital
             {
                 Encoding = Encoding.GetEncoding("iso-8859-1"),
                 DtrEnable = true,
-                DiscardNull = true,
                 ReadBufferSize = BUFFER_SIZE,
                 WriteBufferSize = BUFFER_SIZE,
                 ReadTimeout = TIMEOUT,
                 WriteTimeout = TIMEOUT,
                 Handshake = Handshake.RequestToSend,
-                ReceivedBytesThreshold = 1
             };
         }
 
