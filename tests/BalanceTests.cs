@@ -14,11 +14,11 @@ namespace Tests
         {
             using (var form = new Form1())
             {
-                ((GsmModule)Modem.Field(form, "gsmModule")).Port = modem.Port;
-                ((TextBox)Modem.Field(form, "ipTextBox")).Text = ip;
-                Modem.Call(form, button, form, EventArgs.Empty);
-                ((Thread)Modem.Field(form, "request_thread")).Join(30000);
-                return ((RichTextBox)Modem.Field(form, "modemAnswerRichTextBox")).Text;
+                ((GsmModule)Private.Field(form, "gsmModule")).Port = modem.Port;
+                ((TextBox)Private.Field(form, "ipTextBox")).Text = ip;
+                Private.Call(form, button, form, EventArgs.Empty);
+                ((Thread)Private.Field(form, "request_thread")).Join(30000);
+                return ((RichTextBox)Private.Field(form, "modemAnswerRichTextBox")).Text;
             }
         }
 
@@ -69,11 +69,11 @@ namespace Tests
         {
             using (var form = new Form1())
             {
-                var box = (TextBox)Modem.Field(form, "selectOperatorTextBox");
+                var box = (TextBox)Private.Field(form, "selectOperatorTextBox");
                 string[] codes = { "*100#", "*102#", "*100#", "*105#" };
                 for (int i = 4; i >= 1; i--)
                 {
-                    ((RadioButton)Modem.Field(form, "selectOperatorRadioButton" + i)).Checked = true;
+                    ((RadioButton)Private.Field(form, "selectOperatorRadioButton" + i)).Checked = true;
                     Assert.Equal(codes[i - 1], box.Text);
                 }
             }

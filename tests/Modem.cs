@@ -40,15 +40,28 @@ namespace Tests
             if (!process.HasExited)
                 process.Kill();
         }
+    }
+
+    /// <summary>
+    /// Reaches the forms' private controls, fields and handlers.
+    /// </summary>
+    static class Private
+    {
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
         public static object Field(object target, string name)
         {
-            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+            return target.GetType().GetField(name, all).GetValue(target);
+        }
+
+        public static void Set(object target, string name, object value)
+        {
+            target.GetType().GetField(name, all).SetValue(target, value);
         }
 
         public static object Call(object target, string name, params object[] args)
         {
-            return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+            return target.GetType().GetMethod(name, all).Invoke(target, args);
         }
     }
 }

@@ -55,7 +55,9 @@ namespace SndConverter
         }
 
         private string program_version = "1.0.0";
-        private string records_folder = @"C:\ASRP\SND";
+        // Mono maps backslashes (MONO_IOMAP) only when it opens a file, not in File.Exists or
+        // File.Delete, so these paths take the platform's separator.
+        private string records_folder = @"C:\ASRP\SND".Replace('\\', Path.DirectorySeparatorChar);
         public IWavePlayer player;
         public WaveStream stream;
         private WaveIn recorder;
@@ -63,7 +65,7 @@ namespace SndConverter
         /// Shared by opened files and microphone recordings; saving to SND always reads from this
         /// file.
         /// </summary>
-        private string temp_wav_file_name = @"C:\ASRP\SND\temp.wav";
+        private string temp_wav_file_name = @"C:\ASRP\SND\temp.wav".Replace('\\', Path.DirectorySeparatorChar);
         private WaveFileWriter wav_file_writer;
         private Timer playTimer;
         private Timer recordTimer;
@@ -84,7 +86,7 @@ namespace SndConverter
             InitializeComponent();
             string program_name;
             // The window title depends on whether co161.exe exists.
-            if (File.Exists( @"C:\ASRP\co161.exe"))
+            if (File.Exists( @"C:\ASRP\co161.exe".Replace('\\', Path.DirectorySeparatorChar)))
                 program_name = "Карпан-CO161";
             else
                 program_name = "Градиент-128";
@@ -202,7 +204,7 @@ namespace SndConverter
                     throw new Exception("Файл для записи не создан или не открыт");
                 // The record name is used directly as the file name in records_folder; the check
                 // above rules out only an empty name.
-                string output_file = records_folder + '\\' + recordNameTextBox.Text + ".snd";
+                string output_file = records_folder + Path.DirectorySeparatorChar + recordNameTextBox.Text + ".snd";
                 if (File.Exists(output_file))
                 {
                     if (MessageBox.Show("Файл " + recordNameTextBox.Text + ".snd уже существует. Переписать его?",
