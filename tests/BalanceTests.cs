@@ -65,6 +65,16 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEmptyRequestShowsTheFormsMessage()
+        {
+            using (var form = new Form1())
+            {
+                ((TextBox)Private.Field(form, "selectOperatorTextBox")).Text = "";
+                Assert.Equal("Ошибка при запросе баланса.\nЗадан пустой запрос.", Private.Answer(() => Private.Call(form, "requestBalanceButton_Click", form, EventArgs.Empty), DialogResult.OK));
+            }
+        }
+
+        [Fact]
         public void OperatorChoicePutsItsUssdCode()
         {
             using (var form = new Form1())

@@ -41,9 +41,13 @@ namespace Tests
             form.Dispose();
         }
 
-        void Click(string handler)
+        /// <summary>
+        /// Runs a handler; a message box it shows is answered, so a fault fails the test rather
+        /// than hangs it. Returns the box's text, or null.
+        /// </summary>
+        string Click(string handler, DialogResult answer = DialogResult.OK)
         {
-            Private.Call(form, handler, form, EventArgs.Empty);
+            return Private.Answer(() => Private.Call(form, handler, form, EventArgs.Empty), answer);
         }
 
         static void Pump(int milliseconds, Func<bool> until = null)
@@ -64,29 +68,6 @@ namespace Tests
         string State()
         {
             return Private.Field(form, "_playerState").ToString();
-        }
-
-        /// <summary>
-        /// Runs a handler that shows a message box, answers it and returns its text.
-        /// </summary>
-        string Answer(string handler, DialogResult answer)
-        {
-            string text = null;
-            var timer = new System.Windows.Forms.Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
-                if (box != null)
-                {
-                    text = (string)Private.Field(box, "msgbox_text");
-                    box.DialogResult = answer;
-                    timer.Stop();
-                }
-            };
-            timer.Start();
-            Click(handler);
-            timer.Stop();
-            return text;
         }
 
         [Fact]
@@ -155,7 +136,7 @@ namespace Tests
                 Assert.All(snd, b => Assert.InRange(b, 0, 31));
                 Assert.All(snd.Skip(23988), b => Assert.Equal(0x0f, b));
             }
-            Assert.Equal("Файл сигнал.snd уже существует. Переписать его?", Answer("saveSndRecordButton_Click", DialogResult.No));
+            Assert.Equal("Файл сигнал.snd уже существует. Переписать его?", Click("saveSndRecordButton_Click", DialogResult.No));
         }
 
         [Fact]
@@ -170,7 +151,7 @@ namespace Tests
         [Fact]
         public void SaveWithAnEmptyNameShowsTheFormsMessage()
         {
-            Assert.Equal("Ошибка конвертирования записи.\nНазвание записи не должно быть пустым", Answer("saveSndRecordButton_Click", DialogResult.OK));
+            Assert.Equal("Ошибка конвертирования записи.\nНазвание записи не должно быть пустым", Click("saveSndRecordButton_Click"));
         }
 
         [Fact]
