@@ -93,7 +93,7 @@ namespace GsmModem
                     continue;
                 pdu_mode = Answer(stream, command, command + c);
                 if (pdu_mode)
-                    pdu_length = int.Parse(command.Substring("AT+CMGS=".Length));
+                    int.TryParse(command.Substring("AT+CMGS=".Length), out pdu_length);
             }
         }
 
