@@ -106,16 +106,16 @@ namespace Tests
                 string link = Link(modem.Port + 1);
                 var watcher = new PNPSerialPortWatcher(link);
                 var sms_modem = new SMSModem(link);
-                var attached = new Events();
-                watcher.Attached += (s, e) => attached.Add("Attached " + e.Port);
-                watcher.Detached += (s, e) => attached.Add("Detached " + e.Port);
-                sms_modem.Connected += (s, e) => attached.Add("Connected");
-                sms_modem.Disconnected += (s, e) => attached.Add("Disconnected");
+                var events = new Events();
+                watcher.Attached += (s, e) => events.Add("Attached " + e.Port);
+                watcher.Detached += (s, e) => events.Add("Detached " + e.Port);
+                sms_modem.Connected += (s, e) => events.Add("Connected");
+                sms_modem.Disconnected += (s, e) => events.Add("Disconnected");
                 watcher.Start();
                 var socat = Socat(link, modem.Port);
-                Assert.Equal(new[] { "Attached " + link, "Connected" }, attached.TakeSorted(2));
+                Assert.Equal(new[] { "Attached " + link, "Connected" }, events.TakeSorted(2));
                 Stop(socat);
-                Assert.Equal(new[] { "Detached " + link, "Disconnected" }, attached.TakeSorted(2));
+                Assert.Equal(new[] { "Detached " + link, "Disconnected" }, events.TakeSorted(2));
                 watcher.Stop();
                 sms_modem.Dispose();
             }
