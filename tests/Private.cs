@@ -3,6 +3,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
+// Mono's Windows Forms draws through one X11 connection and fontconfig, which fail when forms start on several threads at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
