@@ -1,5 +1,9 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Balance;
 using Xunit;
@@ -40,6 +44,41 @@ namespace Tests
                 Assert.Contains("Запись 3\nСообщение №161, частей 2\n", text);
                 Assert.Contains("Сообщение: Это длинное сообщение, \nиз двух частей.\n", text);
             }
+        }
+
+        [Fact]
+        public void AListingCutOffInAHeaderLineEndsWithAnErrorLine()
+        {
+            using (var form = new Form1())
+            {
+                string listing = "AT+CMGL=4\r\r\n+CMGL: 1,1,,24\r\n07919761989901F0040B919761214365F70000" + time + "05C8329BFD06\r\n+CMGL: 2,1,,24";
+                var convert = Task.Run(() => (string)Private.Call(form, "ConvertSmsMessage", listing));
+                Assert.True(convert.Wait(5000));
+                Assert.StartsWith("Ошибка при декодировании сообщения.\nЗапись 1\n", convert.Result);
+                Assert.Contains("Сообщение: Hello\n", convert.Result);
+            }
+        }
+
+        [Fact]
+        public void AReceiveErrorLeavesNoTimerToCloseTheNextConnection()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            using (var modem = new Modem())
+            {
+                var gsm = new GsmModule { IpAddress = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, ReceiveTimeout = 1 };
+                gsm.Connect();
+                using (var peer = listener.AcceptSocket())
+                    peer.LingerState = new LingerOption(true, 0);
+                Assert.Null(gsm.Receive());
+                gsm.Port = modem.Port;
+                gsm.Connect();
+                gsm.SendCommand(Encoding.ASCII.GetBytes("AT\r"));
+                Thread.Sleep(1500);
+                Assert.Contains("OK", Encoding.ASCII.GetString(gsm.Receive()));
+                gsm.CloseConnection();
+            }
+            listener.Stop();
         }
 
         [Fact]
@@ -97,6 +136,13 @@ namespace Tests
         {
             var sms = new Form1.SMS("07919761989901F0" + "04" + address + "0000" + time + "05C8329BFD06");
             Assert.Equal(sender, sms.tp_qa.number);
+            Assert.Equal("Hello", sms.decoded_message);
+        }
+
+        [Fact]
+        public void SmsDecodesSevenBitTextFromTheSeptetAfterTheHeader()
+        {
+            var sms = new Form1.SMS("07919761989901F0" + "440B919761214365F7" + "0000" + time + "0C" + "050003A10201" + "906536FB0D");
             Assert.Equal("Hello", sms.decoded_message);
         }
 

@@ -152,32 +152,34 @@ namespace Balance
 					{
 						// For "050003A10201" this reads reference A1, count 02 and part 01.
 						tp_udh_ref = Int32.Parse(tp_udh_header.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
-						tp_udh_count = byte.Parse(tp_udh_header.Substring(6, 2));
-						tp_udh_number = byte.Parse(tp_udh_header.Substring(8, 2));
+						tp_udh_count = Convert.ToByte(tp_udh_header.Substring(6, 2), 16);
+						tp_udh_number = Convert.ToByte(tp_udh_header.Substring(8, 2), 16);
 					}
 					else if (udh_length == 4)
 					{
 						// A four-character reference: "060804A1B20201" gives reference A1B2, count
 						// 02 and part 01.
 						tp_udh_ref = Int32.Parse(tp_udh_header.Substring(4, 4), System.Globalization.NumberStyles.HexNumber);
-						tp_udh_count = byte.Parse(tp_udh_header.Substring(8, 2));
-						tp_udh_number = byte.Parse(tp_udh_header.Substring(10, 2));
+						tp_udh_count = Convert.ToByte(tp_udh_header.Substring(8, 2), 16);
+						tp_udh_number = Convert.ToByte(tp_udh_header.Substring(10, 2), 16);
 					}
 					else
 					{
 						// The concatenation element is the last one: its three octets end the header.
 						int tidn = Int32.Parse(tp_ud.Substring(0, 2)) * 2;
 						tp_udh_ref = Int32.Parse(tp_ud.Substring(tidn - 4, 2), System.Globalization.NumberStyles.HexNumber);
-						tp_udh_count = byte.Parse(tp_ud.Substring(tidn - 2, 2));
-						tp_udh_number = byte.Parse(tp_ud.Substring(tidn, 2));
+						tp_udh_count = Convert.ToByte(tp_ud.Substring(tidn - 2, 2), 16);
+						tp_udh_number = Convert.ToByte(tp_ud.Substring(tidn, 2), 16);
 					}
 
 					tp_ud = tp_ud.Substring(tp_udh_header.Length, tp_ud.Length - tp_udh_header.Length);
-					// Data coding bit 0x8 selects UCS2; otherwise the text is treated as 7-bit.
+					// Data coding bit 0x8 selects UCS2; otherwise the text is treated as 7-bit. 7-bit
+					// text starts at the first septet boundary after the header, so the septets that
+					// hold the header and its fill bits are dropped; only the header's length counts.
 					if ((tp_dсs & 0x8) == 0x8)
 						decoded_message = ConvertFromHexToUnicode(tp_ud);
 					else
-						decoded_message = ConvertFromHexTo7Bit(tp_ud);
+						decoded_message = ConvertFromHexTo7Bit(tp_udh_header + tp_ud).Substring((tp_udh_header.Length * 4 + 6) / 7);
 				}
 			}
 
@@ -763,6 +765,9 @@ namespace Balance
 						// The PDU is the line after the "+CMGL:" header. It starts two characters
 						// after that header's CR, skipping CR LF, and ends at the next CR.
 						index = str.IndexOf("\r", index + 1);
+						// A listing cut off inside a header line has no message after it, so it ends here.
+						if (index == -1)
+							throw new Exception();
 						index2 = str.IndexOf("\r", index + 1);
 						string sms = str.Substring(index + 2, index2 - index - 2);
 						// Only digits and uppercase A-F pass. A rejected or undecodable line adds
@@ -779,6 +784,8 @@ namespace Balance
 					catch (Exception)
 					{
 						sms_info += "Ошибка при декодировании сообщения.\n";
+						if (index == -1)
+							break;
 					}
 				}
 				

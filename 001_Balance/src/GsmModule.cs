@@ -238,6 +238,8 @@ namespace Balance {
                 }
             }
             catch (System.Exception ) {
+                // A timer left running would close the next connection.
+                this.connect_timer.Stop();
                 throw new System.Exception("Соединение с модемом не установлено.");
             }
         }
@@ -263,6 +265,7 @@ namespace Balance {
                 // Остановка таймера
                 this.send_timer.Stop();
             } catch (System.Exception ) {
+                this.send_timer.Stop();
                 throw new System.Exception("Ошибка при отправке данных.");
             }
         }
@@ -283,9 +286,10 @@ namespace Balance {
                     answer_length = this.socket.Receive(blank_answer);
                     this.receive_timer.Stop();
                 } catch (SocketException) {
+                    this.receive_timer.Stop();
                 }
-                // Zero means either a timeout or that the modem closed the connection; the caller
-                // gets null in both cases.
+                // Zero means a timeout, a socket error or that the modem closed the connection; the
+                // caller gets null in each case.
                 if ((answer_length > 0)) {
                     // Формирование массива ответа
                     byte[] answer = new byte[answer_length];
