@@ -70,7 +70,7 @@ namespace Tests
         [Fact]
         public void SendSmsDeliversEachPartThatDecodesBackToTheNumberAndText()
         {
-            string message = "Внимание! Это длинное сообщение оповещения: оно не помещается в одну SMS и уходит двумя частями.";
+            string message = "Внимание! Это длинное сообщение оповещения: оно не помещается в одну SMS и уходит двумя частями: http://example.org/?id=7";
             using (var modem = new Modem())
             {
                 string link = Link(modem.Port);
@@ -111,6 +111,10 @@ namespace Tests
                 watcher.Detached += (s, e) => events.Add("Detached " + e.Port);
                 sms_modem.Connected += (s, e) => events.Add("Connected");
                 sms_modem.Disconnected += (s, e) => events.Add("Disconnected");
+                // A modem on another port hears nothing of this one.
+                var other_modem = new SMSModem(Link(modem.Port + 2));
+                other_modem.Connected += (s, e) => events.Add("Connected on another port");
+                other_modem.Disconnected += (s, e) => events.Add("Disconnected on another port");
                 watcher.Start();
                 var socat = Socat(link, modem.Port);
                 Assert.Equal(new[] { "Attached " + link, "Connected" }, events.TakeSorted(2));
@@ -118,6 +122,7 @@ namespace Tests
                 Assert.Equal(new[] { "Detached " + link, "Disconnected" }, events.TakeSorted(2));
                 watcher.Stop();
                 sms_modem.Dispose();
+                other_modem.Dispose();
             }
         }
 

@@ -69,9 +69,9 @@ namespace sms_module
 
         static void ConvertToKeyValue(string[] args)
         {
-            // The value group excludes '=', so the value stops at the first '=' after the key. An
+            // The key ends at the first '='; the value is all that follows, '=' included. An
             // argument that does not match gives an empty key and an empty value.
-            Regex reg = new Regex(@"^-(?<key>[^=]+)=(?<value>[^=]+)", RegexOptions.IgnoreCase);
+            Regex reg = new Regex(@"^-(?<key>[^=]+)=(?<value>.+)", RegexOptions.IgnoreCase);
             foreach (var item in args)
             {
                 var m = reg.Match(item);

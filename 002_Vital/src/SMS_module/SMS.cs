@@ -93,8 +93,8 @@ namespace SMS_module
         //Освобождение ресурсов
         public void Dispose()
         {
-            // The socket is closed only if it is still connected.
-            if ((socket != null) && (socket.Connected))
+            // A socket that lost its link or never connected is closed too.
+            if (socket != null)
             {
                 socket.Close();
             }
@@ -109,7 +109,7 @@ namespace SMS_module
                 IPAddress newIP = Dns.GetHostByName(IpAddress).AddressList[0];
                 RemoteEP = new IPEndPoint(newIP, Port);
 
-                if ((socket != null) && (socket.Connected))
+                if (socket != null)
                 {
                     socket.Close();
                 }
@@ -136,6 +136,10 @@ namespace SMS_module
             }
             catch (SocketException)
             {
+                if (socket != null)
+                {
+                    socket.Close();
+                }
                 return false;
             }
         }
@@ -275,9 +279,9 @@ namespace SMS_module
                 if ((str == null) || (str[str.Length - 2] != '0')) throw new Exception();
 
                 int start_index = str.IndexOf("+CSQ: ");
-                // Only two characters are read: "+CSQ: 17,99" gives 17. A value of 99 is left if
-                // parsing fails.
-                level = Convert.ToInt32(str.Substring(start_index + 6, 2));
+                // The level runs up to the comma: "+CSQ: 17,99" gives 17 and "+CSQ: 5,99" gives 5.
+                // A value of 99 is left if parsing fails.
+                level = Convert.ToInt32(str.Substring(start_index + 6, str.IndexOf(',', start_index) - start_index - 6));
 
                 if (OnSMSEvent != null)
                 {

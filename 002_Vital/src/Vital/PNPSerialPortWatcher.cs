@@ -59,48 +59,55 @@ namespace Vital
         /// </summary>
         private void CreationWatcherEventArrived(object sender, EventArrivedEventArgs e)
         {
-            try
+            // The two watchers raise their events on different threads.
+            lock (_portList)
             {
-                string port =
-                     SerialPort.GetPortNames().FirstOrDefault(p => !_portList.Contains(p));
-
-                if (!string.IsNullOrEmpty(port))
+                try
                 {
-                    _portList.Add(port);
+                    string port =
+                         SerialPort.GetPortNames().FirstOrDefault(p => !_portList.Contains(p));
 
-                    // TIME_CREATED is a Windows FILETIME held as an unsigned 64-bit value, so it
-                    // is cast to long before conversion.
-                    DateTime time =
-                        DateTime.FromFileTime((long)((ulong)e.NewEvent.Properties["TIME_CREATED"].Value));
+                    if (!string.IsNullOrEmpty(port))
+                    {
+                        _portList.Add(port);
 
-                    OnAttached(new SerialPortModifiedEventArgs(port, time));
+                        // TIME_CREATED is a Windows FILETIME held as an unsigned 64-bit value, so it
+                        // is cast to long before conversion.
+                        DateTime time =
+                            DateTime.FromFileTime((long)((ulong)e.NewEvent.Properties["TIME_CREATED"].Value));
+
+                        OnAttached(new SerialPortModifiedEventArgs(port, time));
+                    }
                 }
-            }
-            catch (Exception)
-            {
+                catch (Exception)
+                {
+                }
             }
         }
 
 
         private void DeletionWatcherEventArrived(object sender, EventArrivedEventArgs e)
         {
-            try
+            lock (_portList)
             {
-                string[] serialPorts = SerialPort.GetPortNames();
+                try
+                {
+                    string[] serialPorts = SerialPort.GetPortNames();
 
-                // If no known port is missing, port is null. Remove(null) does nothing, and
-                // Detached is still raised with a null Port.
-                string port = _portList.FirstOrDefault(p => !serialPorts.Contains(p));
+                    // If no known port is missing, port is null. Remove(null) does nothing, and
+                    // Detached is still raised with a null Port.
+                    string port = _portList.FirstOrDefault(p => !serialPorts.Contains(p));
 
-                _portList.Remove(port);
+                    _portList.Remove(port);
 
-                DateTime time =
-                    DateTime.FromFileTime((long)((ulong)e.NewEvent.Properties["TIME_CREATED"].Value));
+                    DateTime time =
+                        DateTime.FromFileTime((long)((ulong)e.NewEvent.Properties["TIME_CREATED"].Value));
 
-                OnDetached(new SerialPortModifiedEventArgs(port, time));
-            }
-            catch (Exception)
-            {
+                    OnDetached(new SerialPortModifiedEventArgs(port, time));
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 

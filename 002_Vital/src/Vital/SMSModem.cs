@@ -40,11 +40,16 @@ namespace Vital
 
 
         /// <summary>
-        /// Rebuilds the port with the previous settings. The new SerialPort starts closed, so Open
-        /// must be called again.
+        /// Rebuilds the port with the previous settings when the modem's own port is attached;
+        /// other ports are ignored. The new SerialPort starts closed, so Open must be called again.
         /// </summary>
         private void SerialPortWatcherAttached(object sender, SerialPortModifiedEventArgs e)
         {
+            if (e.Port != _serialPort.PortName)
+            {
+                return;
+            }
+
             try
             {
                 _serialPort = CreateSerialPort(
@@ -62,11 +67,16 @@ namespace Vital
         }
 
         /// <summary>
-        /// Disposes the port only if it is open. The instance is kept so its settings can be reused
-        /// when a port is attached.
+        /// Disposes the port only if it is open and its own device was removed. The instance is
+        /// kept so its settings can be reused when the port is attached again.
         /// </summary>
         private void SerialPortWatcherDetached(object sender, SerialPortModifiedEventArgs e)
         {
+            if (e.Port != _serialPort.PortName)
+            {
+                return;
+            }
+
             try
             {
                 if (IsOpen)

@@ -21,8 +21,12 @@ namespace Vital
 
 
             // Each UTF-16BE character takes two bytes, so the user-data length byte is twice the
-            // character count. Content longer than 127 characters would not fit in one byte.
+            // character count. One message holds at most 140 octets, that is 70 characters.
             byte[] data = Encoding.BigEndianUnicode.GetBytes(Content);
+            if (data.Length > 140)
+            {
+                throw new ArgumentException("Content longer than 70 characters does not fit in one message.", "content");
+            }
 
 
             // 91 marks an international number with a leading '+', which is stripped. 81 marks the
