@@ -123,8 +123,9 @@ namespace Tests
 
             byte[] snd = File.ReadAllBytes("C:/ASRP/SND/сигнал.snd");
             Assert.Equal("Файл C:/ASRP/SND/сигнал.snd сохранён.", Text("recordStateTextBox"));
-            // NAudio writes a 46-byte header; the form drops 58 bytes and pads to 8000 samples.
-            Assert.Equal(24000, snd.Length);
+            // NAudio writes a 46-byte header; the form drops 58 bytes and pads to 8000 data bytes
+            // (16-bit) or 8000 samples (8-bit).
+            Assert.Equal(bits == 16 ? 24000 : 16000, snd.Length);
             if (bits == 16)
             {
                 Assert.Equal(1000, BitConverter.ToInt16(snd, 0));
@@ -133,8 +134,10 @@ namespace Tests
             }
             else
             {
-                Assert.All(snd, b => Assert.InRange(b, 0, 31));
-                Assert.All(snd.Skip(23988), b => Assert.Equal(0x0f, b));
+                // The samples 8000 and -8000 are 159 and 96 as bytes; the gain 24 / 32 puts them
+                // at 151 and 104 around the mean 128.
+                Assert.Equal(new byte[] { 18, 13, 18, 13 }, snd.Take(4));
+                Assert.All(snd.Skip(11994), b => Assert.Equal(0x0f, b));
             }
             Assert.Equal("Файл сигнал.snd уже существует. Переписать его?", Click("saveSndRecordButton_Click", DialogResult.No));
         }
@@ -167,12 +170,12 @@ namespace Tests
         [Fact]
         public void ConvertWavToSndAmplifiesAroundTheMeanAndClamps()
         {
-            byte[] wav = new byte[58].Concat(Enumerable.Repeat((byte)128, 7998)).Concat(new byte[] { 0, 255 }).ToArray();
+            byte[] wav = new byte[58].Concat(Enumerable.Repeat((short)0, 7998).Concat(new short[] { -32768, 32767 }).SelectMany(BitConverter.GetBytes)).ToArray();
             byte[] snd = form.ConvertWavToSnd(wav);
             Assert.Equal(8000, snd.Length);
             Assert.Equal(16, snd[0]);
             Assert.Equal(new byte[] { 0, 31 }, snd.Skip(7998));
-            byte[] padded = form.ConvertWavToSnd(new byte[58].Concat(Enumerable.Repeat((byte)128, 5)).ToArray());
+            byte[] padded = form.ConvertWavToSnd(new byte[58 + 10]);
             Assert.Equal(8000, padded.Length);
             Assert.All(padded.Skip(5), b => Assert.Equal(0x0f, b));
         }

@@ -154,7 +154,10 @@ namespace SndConverter
                             }
                             else
                             {
-                                using (var conversionStream = new WaveFormatConversionStream(new WaveFormat(8000, 16, 1), resampler))
+                                // A PCM conversion changes either the channels or the rate, so the
+                                // channels go first and the rate after.
+                                using (var monoStream = new WaveFormatConversionStream(new WaveFormat(resampler.WaveFormat.SampleRate, 16, 1), resampler))
+                                using (var conversionStream = new WaveFormatConversionStream(new WaveFormat(8000, 16, 1), monoStream))
                                 {
                                     WaveFileWriter.CreateWaveFile(temp_wav_file_name, conversionStream);
                                 }
@@ -221,22 +224,24 @@ namespace SndConverter
                 bool is16Bit = (fs.ReadByte() & 1) == 1;
                 fs.Close();
 
-                FileStream wavFile = new FileStream(current_record.Path, FileMode.Open, FileAccess.Read);
-                FileStream sndFile = new FileStream(output_file, FileMode.OpenOrCreate, FileAccess.Write);
+                // The streams are closed even when converting or writing fails.
+                using (FileStream wavFile = new FileStream(current_record.Path, FileMode.Open, FileAccess.Read))
+                using (FileStream sndFile = new FileStream(output_file, FileMode.OpenOrCreate, FileAccess.Write))
+                {
+                    byte[] in_arr = new byte[wavFile.Length];
+                    wavFile.Read(in_arr, 0, in_arr.Length);
+                    byte[] out_arr;
+                    if(is16Bit)
+                        out_arr = ConvertWavToSnd16(in_arr);
+                    else
+                        out_arr = ConvertWavToSnd(in_arr);
 
-                byte[] in_arr = new byte[wavFile.Length];
-                wavFile.Read(in_arr, 0, in_arr.Length);
-                byte[] out_arr;
-                if(is16Bit)
-                    out_arr = ConvertWavToSnd16(in_arr);
-                else
-                    out_arr = ConvertWavToSnd(in_arr);
+                    sndFile.Seek(0, SeekOrigin.Begin);
+                    sndFile.Write(out_arr, 0, out_arr.Length);
 
-                sndFile.Seek(0, SeekOrigin.Begin);
-                sndFile.Write(out_arr, 0, out_arr.Length);
-
-                sndFile.Close();
-                wavFile.Close();
+                    sndFile.Close();
+                    wavFile.Close();
+                }
                 recordStateTextBox.Text = "Файл " + output_file + " сохранён.";
             }
             catch (Exception ex)
@@ -490,44 +495,46 @@ namespace SndConverter
                 throw new ArgumentNullException();
             }
 
-            Graphics graphics = control.CreateGraphics();
-            graphics.Clear(Color.White);
-            if (clear)
-                return;
-            if (file == null)
+            using (Graphics graphics = control.CreateGraphics())
             {
-                throw new ArgumentNullException();
-            }
-            var pen = new Pen(new SolidBrush(Color.Maroon), 1);
-
-            using (var audioReader = new AudioFileReader(file))
-            {
-                // AudioFileReader delivers 32-bit float samples, so Length divided by the bytes
-                // per frame gives the sample count.
-                float sampleCount = audioReader.Length / (audioReader.WaveFormat.Channels * audioReader.WaveFormat.BitsPerSample / 8);
-                float max = 0;
-
-                // Each column covers at least 40 samples. 10 s at 8 kHz is 80000 samples, which
-                // over a 461-pixel panel gives 173 samples per column.
-                int samplesPerPixel = (int)Math.Max(40, sampleCount / control.Size.Width);
-
-                var toY = control.Size.Height / 2;
-                var height = control.Size.Height / 2;
-                var buffer = new float[samplesPerPixel];
-
-                int samplesRead;
-                int x = 0;
-                // Only full buffers are drawn; a trailing partial block is left out.
-                while ((samplesRead = audioReader.Read(buffer, 0, samplesPerPixel)) == samplesPerPixel)
+                graphics.Clear(Color.White);
+                if (clear)
+                    return;
+                if (file == null)
                 {
-                    for (var n = 0; n < samplesRead; n++)
-                        max = Math.Max(Math.Abs(buffer[n]), max);
+                    throw new ArgumentNullException();
+                }
+                using (var brush = new SolidBrush(Color.Maroon))
+                using (var pen = new Pen(brush, 1))
+                using (var audioReader = new AudioFileReader(file))
+                {
+                    // AudioFileReader delivers 32-bit float samples, so Length divided by the bytes
+                    // per frame gives the sample count.
+                    float sampleCount = audioReader.Length / (audioReader.WaveFormat.Channels * audioReader.WaveFormat.BitsPerSample / 8);
+                    float max = 0;
 
-                    // Samples are floats in -1..1, so each line spans at most the full panel
-                    // height, centred on the middle.
-                    graphics.DrawLine(pen, x, toY + (max * height), x, toY - (max * height));
-                    max = 0;
-                    x++;
+                    // Each column covers at least 40 samples. 10 s at 8 kHz is 80000 samples, which
+                    // over a 461-pixel panel gives 173 samples per column.
+                    int samplesPerPixel = (int)Math.Max(40, sampleCount / control.Size.Width);
+
+                    var toY = control.Size.Height / 2;
+                    var height = control.Size.Height / 2;
+                    var buffer = new float[samplesPerPixel];
+
+                    int samplesRead;
+                    int x = 0;
+                    // Only full buffers are drawn; a trailing partial block is left out.
+                    while ((samplesRead = audioReader.Read(buffer, 0, samplesPerPixel)) == samplesPerPixel)
+                    {
+                        for (var n = 0; n < samplesRead; n++)
+                            max = Math.Max(Math.Abs(buffer[n]), max);
+
+                        // Samples are floats in -1..1, so each line spans at most the full panel
+                        // height, centred on the middle.
+                        graphics.DrawLine(pen, x, toY + (max * height), x, toY - (max * height));
+                        max = 0;
+                        x++;
+                    }
                 }
             }
         }
@@ -597,8 +604,8 @@ namespace SndConverter
         }
 
         /// <summary>
-        /// Converts a WAV file image to 8-bit SND data byte by byte. Each byte past the header is
-        /// taken as one unsigned sample, re-centred on the mean, amplified and reduced to 0..31.
+        /// Converts a 16-bit WAV file image to 8-bit SND data. Each sample past the header becomes
+        /// one unsigned byte, which is re-centred on the mean, amplified and reduced to 0..31.
         /// </summary>
         public byte[] ConvertWavToSnd(byte[] in_arr)
         {
@@ -615,6 +622,13 @@ namespace SndConverter
 
             const int header_bytes_count = 6 + 8 + 8 + (8 + 28);
 
+            // The samples are 16-bit little-endian; the high byte of each, with its sign bit
+            // flipped, is the unsigned 8-bit sample that the steps below take.
+            byte[] samples = new byte[header_bytes_count + (in_arr.Length - header_bytes_count) / 2];
+            for (i = header_bytes_count; i < samples.Length; i++)
+                samples[i] = (byte)(in_arr[2 * i - header_bytes_count + 1] ^ 0x80);
+            in_arr = samples;
+
             for (i = header_bytes_count; i < in_arr.Length; i++)
             {
                 absolute += in_arr[i];
@@ -629,10 +643,9 @@ namespace SndConverter
             }
             // The mean absolute distance from that centre selects the gain.
             avg_abs = (int)Math.Round(avg_abs / (double)(in_arr.Length - 1 - header_bytes_count));
-            // 24 / avg_abs is integer division done before the result reaches the double, so
-            // avg_abs 5 gives k = 4 and avg_abs 10 gives k = 2. A silent input (avg_abs 0) gets k
-            // = 2.
-            if (avg_abs != 0) k = 24 / avg_abs; else k = 2;
+            // The gain brings the mean distance to 24: avg_abs 5 gives k = 4.8 and avg_abs 48
+            // gives k = 0.5. A silent input (avg_abs 0) gets k = 2.
+            if (avg_abs != 0) k = 24.0 / avg_abs; else k = 2;
 
             for (i = header_bytes_count; i < in_arr.Length; i++)
             {
@@ -644,8 +657,8 @@ namespace SndConverter
                 val /= 8;
                 temp_list.Add((byte)val);
             }
-            // Pads with 0x0f until the input data byte count is a multiple of 8000. 12345 data
-            // bytes gain 3655 padding bytes.
+            // Pads with 0x0f until the sample count is a multiple of 8000. 12345 samples gain
+            // 3655 padding bytes.
             i = in_arr.Length - header_bytes_count;
             while (i % 8000 != 0)
             {
