@@ -36,7 +36,7 @@ namespace Balance
 
 			public Tp_qa tp_qa;
 			byte tp_pid;
-			byte tp_dсs;
+			byte tp_dcs;
 			public struct Tp_scts
 			{
 				public int year;
@@ -118,7 +118,7 @@ namespace Balance
 				// The 2 skips the first octet; sender_length already includes the address's own
 				// length and type octets.
 				tp_pid = Convert.ToByte(data.Substring(service_center_length + 2 + sender_length, 2), 16);
-				tp_dсs = Convert.ToByte(data.Substring(service_center_length + 2 + sender_length + 2, 2), 16);
+				tp_dcs = Convert.ToByte(data.Substring(service_center_length + 2 + sender_length + 2, 2), 16);
 				// The time stamp is seven swapped-nibble octets: year, month, day, hour, minute,
 				// second and zone. Each pair is read as decimal, so "31" gives 13.
 				tp_scts.year = Int32.Parse(data.Substring(service_center_length + 2 + sender_length + 5, 1) + data.Substring(service_center_length + 2 + sender_length + 4, 1));
@@ -135,7 +135,7 @@ namespace Balance
 
 				if (!tp_udhi)	// Если заголовок отсутствует, то декодируется все сообщение целиком.
 				{
-					if ((tp_dсs & 0x8) == 0x8)
+					if ((tp_dcs & 0x8) == 0x8)
 						decoded_message = ConvertFromHexToUnicode(tp_ud);
 					else
 						decoded_message = ConvertFromHexTo7Bit(tp_ud);
@@ -166,17 +166,17 @@ namespace Balance
 					else
 					{
 						// The concatenation element is the last one: its three octets end the header.
-						int tidn = Int32.Parse(tp_ud.Substring(0, 2)) * 2;
-						tp_udh_ref = Int32.Parse(tp_ud.Substring(tidn - 4, 2), System.Globalization.NumberStyles.HexNumber);
-						tp_udh_count = Convert.ToByte(tp_ud.Substring(tidn - 2, 2), 16);
-						tp_udh_number = Convert.ToByte(tp_ud.Substring(tidn, 2), 16);
+						int header_chars = Int32.Parse(tp_ud.Substring(0, 2)) * 2;
+						tp_udh_ref = Int32.Parse(tp_ud.Substring(header_chars - 4, 2), System.Globalization.NumberStyles.HexNumber);
+						tp_udh_count = Convert.ToByte(tp_ud.Substring(header_chars - 2, 2), 16);
+						tp_udh_number = Convert.ToByte(tp_ud.Substring(header_chars, 2), 16);
 					}
 
 					tp_ud = tp_ud.Substring(tp_udh_header.Length, tp_ud.Length - tp_udh_header.Length);
 					// Data coding bit 0x8 selects UCS2; otherwise the text is treated as 7-bit. 7-bit
 					// text starts at the first septet boundary after the header, so the septets that
 					// hold the header and its fill bits are dropped; only the header's length counts.
-					if ((tp_dсs & 0x8) == 0x8)
+					if ((tp_dcs & 0x8) == 0x8)
 						decoded_message = ConvertFromHexToUnicode(tp_ud);
 					else
 						decoded_message = ConvertFromHexTo7Bit(tp_udh_header + tp_ud).Substring((tp_udh_header.Length * 4 + 6) / 7);
@@ -276,7 +276,7 @@ namespace Balance
 				// previous packed byte.
 				byte movesCount = 0;
 				int temp_packedBytes_index = 0;
-				foreach (byte with_1 in packedBytes)
+				foreach (byte packedByte in packedBytes)
 				{
 					// Из семичисленного сразу переходим в следующую восьмерку.
 					if (movesCount == 7)
@@ -291,7 +291,7 @@ namespace Balance
 					// Keeps the bits a byte gives to its own septet: the k-th byte of a group of
 					// seven is shifted left by k and masked to 7 bits. Example: packed E8 34 gives
 					// slots 68 68.
-					temp_packedBytes[temp_packedBytes_index] = (byte)((with_1 << movesCount) & 127);
+					temp_packedBytes[temp_packedBytes_index] = (byte)((packedByte << movesCount) & 127);
 					movesCount++;
 					temp_packedBytes_index++;
 				}
@@ -305,7 +305,7 @@ namespace Balance
 				// in the loop below.
 				if (temp_packedBytes.Length != 0)
 					foundBytes[temp_packedBytes_index1 - 1] = temp_packedBytes[temp_packedBytes_index1 - 1];
-				foreach (byte with_2 in packedBytes)
+				foreach (byte packedByte in packedBytes)
 				{
 					if (temp_packedBytes_index1 != temp_packedBytes.Length)
 					{
@@ -683,7 +683,7 @@ namespace Balance
 			// still queued. Posted calls run in the order they were posted.
 			if (this.InvokeRequired)
 			{
-				(this as Form1).BeginInvoke(new Action( () =>
+				this.BeginInvoke(new Action( () =>
 				                                      	{
 				                                      		modemAnswerRichTextBox.Text = str;
 				                                      	}));
@@ -778,8 +778,7 @@ namespace Balance
 							throw new Exception(sms);
 						}
 						
-						SMS tmp = new SMS(sms);
-						inbox.Add(tmp);
+						inbox.Add(new SMS(sms));
 					}
 					catch (Exception)
 					{

@@ -100,7 +100,7 @@ namespace Balance {
                 // Timers take milliseconds, so seconds are multiplied by 1000; for example, 2
                 // becomes 2000 ms. Zero or a negative value is rejected by the timer with an
                 // ArgumentException.
-                this.connect_timer.Interval = ((double)((value * 1000)));
+                this.connect_timer.Interval = (value * 1000);
             }
         }
         
@@ -112,7 +112,7 @@ namespace Balance {
                 return ((int)((this.send_timer.Interval / 1000)));
             }
             set {
-                this.send_timer.Interval = ((double)((value * 1000)));
+                this.send_timer.Interval = (value * 1000);
             }
         }
         
@@ -124,7 +124,7 @@ namespace Balance {
                 return ((int)((this.receive_timer.Interval / 1000)));
             }
             set {
-                this.receive_timer.Interval = ((double)((value * 1000)));
+                this.receive_timer.Interval = (value * 1000);
             }
         }
         
