@@ -52,17 +52,17 @@ namespace sms_module
        /// </summary>
        static void SendSMS()
         {           
-            var SMSModem = new SMSModem(GetParams("com"), 115200, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One);
-            SMSModem.Open();
+            var smsModem = new SMSModem(GetParams("com"), 115200, System.IO.Ports.Parity.None, 8, System.IO.Ports.StopBits.One);
+            smsModem.Open();
             Console.WriteLine("Port is OPEN");
 
             var smsTo = GetParams("to");
             var message = GetParams("message");
 
-            Console.WriteLine(  SMSModem.SendMessage(new SMSTextMessage() { Content = message, To = smsTo  })  );
+            Console.WriteLine(  smsModem.SendMessage(new SMSTextMessage() { Content = message, To = smsTo  })  );
 
-            SMSModem.Close();
-            SMSModem.Dispose();
+            smsModem.Close();
+            smsModem.Dispose();
             Console.ReadLine();
 
         }

@@ -125,16 +125,16 @@ namespace Vital
             var textMessage = new SharpSMS.TextMessage();
             textMessage.Text = message.Content;
 
-            var SMSSubmit = new SharpSMS.SMSSubmit();
-            SMSSubmit.PhoneNumber = message.To;
-            SMSSubmit.MessageToSend = textMessage;
+            var smsSubmit = new SharpSMS.SMSSubmit();
+            smsSubmit.PhoneNumber = message.To;
+            smsSubmit.MessageToSend = textMessage;
 
 
-            var ss = SMSSubmit.GetPDUList();
+            var pdus = smsSubmit.GetPDUList();
 
-            for (int i = 0; i < ss.Length; i++)
+            for (int i = 0; i < pdus.Length; i++)
             {
-                byte[] sms = ss[i];
+                byte[] sms = pdus[i];
 
                 // The AT+CMGS length leaves out the leading SMSC byte. For example, a 30-byte PDU
                 // is sent as AT+CMGS=29.
@@ -142,9 +142,7 @@ namespace Vital
 
                 string CMGSText = BytesToHexString(sms);
 
-                var _length = $"AT+CMGS={length}";
-
-                result += SendCommand(_length);
+                result += SendCommand($"AT+CMGS={length}");
                 // The hex PDU is followed by Ctrl+Z, which tells the modem to submit it. The 500
                 // ms pause gives the modem time before the next part.
                 result += SendCommand(CMGSText + "\r" + Char.ConvertFromUtf32(26) + "\r");
@@ -165,7 +163,7 @@ namespace Vital
         /// early on the first terminator. On timeout it returns what was read, or null if nothing
         /// arrived.
         /// </summary>
-        private string Send(string commnad)
+        private string Send(string command)
         {
             if (!_serialPort.IsOpen)
             {
@@ -177,10 +175,10 @@ namespace Vital
             _serialPort.DiscardOutBuffer();
 
             // Write command text to SerialPort
-            _serialPort.Write(commnad);
+            _serialPort.Write(command);
 
-            string _result = null;
-            var _output = new StringBuilder();
+            string result = null;
+            var output = new StringBuilder();
             var sw = new Stopwatch();
 
             sw.Start();
@@ -190,19 +188,19 @@ namespace Vital
                 if (_serialPort.BytesToRead > 0)
                 {
                     string newData = _serialPort.ReadExisting();
-                    _output.Append(newData);
-                    _result = _output.ToString();
+                    output.Append(newData);
+                    result = output.ToString();
 
-                    if (EndOfStream(_result))
+                    if (EndOfStream(result))
                     {
-                        return _result;
+                        return result;
                     }
                 }
 
                 Thread.Sleep(20);
             }
-            EndOfStream(_result);
-            return _result;
+            EndOfStream(result);
+            return result;
         }
 
         /// <summary>

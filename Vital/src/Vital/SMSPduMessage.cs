@@ -31,11 +31,11 @@ namespace Vital
 
             // 91 marks an international number with a leading '+', which is stripped. 81 marks the
             // number as given.
-            var typeOfAdress = "81";
+            var typeOfAddress = "81";
             var ph = To;
             if (To.StartsWith("+"))
             {
-                typeOfAdress = "91";
+                typeOfAddress = "91";
                 ph = To.TrimStart('+');
             }
 
@@ -48,7 +48,7 @@ namespace Vital
             // The address length is the count of digits, not bytes. For example, "15550100000"
             // gives 0B.
             pdu.Append(ph.Length.ToString("X2")); //Destination Addr
-            pdu.Append(typeOfAdress);
+            pdu.Append(typeOfAddress);
             pdu.Append(SemiOctetToString(ph));
             pdu.Append("00"); // TP-PID, Protocol identifier is the identifier of the above layer protocol
             pdu.Append("08"); // TP-DCS 编码方式,08为UTF-16BE编码

@@ -5,8 +5,8 @@ namespace Constant.Utility
     public static class GenericUtility
     {
         /// <summary>
-        /// Writes two uppercase hex digits per byte, so { 0x0A, 0xFF } becomes "0A0FF" only as
-        /// "0AFF". An empty array gives an empty string.
+        /// Writes two uppercase hex digits per byte, so { 0x0A, 0xFF } becomes "0AFF". An empty array
+        /// gives an empty string.
         /// </summary>
         public static string ToHexString(this byte[] data)
         {
