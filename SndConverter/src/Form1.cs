@@ -127,10 +127,10 @@ namespace SndConverter
                     StopPlaying();
                     StopRecording();
                 }
-                var OpenFileDialog = new OpenFileDialog();
-                OpenFileDialog.InitialDirectory = records_folder;
-                OpenFileDialog.Filter = "wav|*.wav|mp3|*.mp3|wma|*.wma|aac|*.aac";
-                if (OpenFileDialog.ShowDialog() == DialogResult.Cancel)
+                var openFileDialog = new OpenFileDialog();
+                openFileDialog.InitialDirectory = records_folder;
+                openFileDialog.Filter = "wav|*.wav|mp3|*.mp3|wma|*.wma|aac|*.aac";
+                if (openFileDialog.ShowDialog() == DialogResult.Cancel)
                     return;
 
                 // The temp file is shared with recording, so opening a file discards any unsaved
@@ -141,7 +141,7 @@ namespace SndConverter
 
                 try
                 {
-                    using (var reader = new MediaFoundationReader(OpenFileDialog.FileName))
+                    using (var reader = new MediaFoundationReader(openFileDialog.FileName))
                     {
                         using (var resampler = WaveFormatConversionStream.CreatePcmStream(reader))
                         {
@@ -177,14 +177,14 @@ namespace SndConverter
                 
 
                 stream = new WaveFileReader(temp_wav_file_name);
-                var fileInfo = new FileInfo(OpenFileDialog.FileName);
+                var fileInfo = new FileInfo(openFileDialog.FileName);
                 // The name drops the extension. Duration is truncated to whole seconds, so 65.9 s
                 // shows as 1 min 5 s.
                 current_record = new Record { Name = fileInfo.Name.Substring(0, fileInfo.Name.Length - fileInfo.Extension.Length),
                     Path = temp_wav_file_name, Duration = (int)stream.TotalTime.TotalSeconds };
-                recordStateTextBox.Text = String.Format("{0} мин. {1} сек.", (int)(current_record.Duration / 60), current_record.Duration % 60);
+                recordStateTextBox.Text = String.Format("{0} мин. {1} сек.", current_record.Duration / 60, current_record.Duration % 60);
                 recordNameTextBox.Text = current_record.Name;
-                recordFileTextBox.Text = OpenFileDialog.FileName;
+                recordFileTextBox.Text = openFileDialog.FileName;
                 DrawWaveForm(recordCanvasPanel, current_record.Path, false);
                 // The stream is closed after drawing so the temp file is not held open; playback
                 // reopens it.
@@ -299,7 +299,7 @@ namespace SndConverter
             {
                 StopPlaying();
                 StopRecording();
-                recordStateTextBox.Text = String.Format("0:00 / 0:00");
+                recordStateTextBox.Text = "0:00 / 0:00";
             }
             catch (Exception ex)
             {
@@ -359,7 +359,7 @@ namespace SndConverter
                     PlayTimer_Tick(this, EventArgs.Empty);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show("Ошибка при перемотке назад аудиофайла.\n", "Воспроизведение аудиофайла", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -375,7 +375,7 @@ namespace SndConverter
                     PlayTimer_Tick(this, EventArgs.Empty);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 MessageBox.Show("Ошибка при перемотке вперёд аудиофайла.\n", "Воспроизведение аудиофайла", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
